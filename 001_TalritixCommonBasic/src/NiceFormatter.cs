@@ -171,9 +171,8 @@ namespace Talritix.Common.Basic
 
       static string Trunc(string s, int? maxlen)
       {  if (s == null) return s;
-         // A null maxlen makes the comparison false, so the code falls through to maxlen.Value,
-         // which throws for any non-null string.
-         if (s.Length <= maxlen) return s;
+         // A null maxlen leaves the string as it is.
+         if (maxlen == null || s.Length <= maxlen) return s;
          return s.Substring(0, maxlen.Value);
       }
 

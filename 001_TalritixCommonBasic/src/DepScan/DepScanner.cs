@@ -16,7 +16,7 @@ namespace Talritix.Common.Basic.DepScan
 {
     public sealed class DepScanner
     {
-        static readonly DirectoryInfo CacheDir = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), @".nuget\packages"));
+        static readonly DirectoryInfo CacheDir = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".nuget", "packages"));
         static readonly Guid[] CsprojTypes = { Guid.Parse("9A19103F-16F7-4668-BE54-9A1E7A4F7556"), Guid.Parse("FAE04EC0-301F-11D3-BF4B-00C04F79EFBC") };
 
         readonly DirectoryInfo scanDir;
@@ -101,7 +101,7 @@ namespace Talritix.Common.Basic.DepScan
                     var m = Regex.Match(line, @"Format Version (.+)");
                     if (m.Success) format = m.Groups[1].Value;
 
-                    m = Regex.Match(line, @"VisualStudioVersion = (.+)");
+                    m = Regex.Match(line, @"^VisualStudioVersion = (.+)");
                     if (m.Success) vsver = m.Groups[1].Value;
 
                     m = Regex.Match(line, @"MinimumVisualStudioVersion = (.+)");
@@ -117,7 +117,7 @@ namespace Talritix.Common.Basic.DepScan
                     {
                         var tguid = Guid.Parse(m.Groups[1].Value);
                         var pname = m.Groups[2].Value;
-                        var ppath = m.Groups[3].Value;
+                        var ppath = m.Groups[3].Value.Replace('\\', Path.DirectorySeparatorChar);
                         // Only C# project type GUIDs are kept; other project kinds in the solution
                         // are dropped.
                         if (CsprojTypes.Contains(tguid))
@@ -244,7 +244,7 @@ namespace Talritix.Common.Basic.DepScan
             // look up specs for this package
             if (!specMap.TryGetValue(packref.Key, out var elems))
             {
-                var ndir = new DirectoryInfo(Path.Combine(CacheDir.FullName, packref.PackageName));
+                var ndir = new DirectoryInfo(Path.Combine(CacheDir.FullName, packref.PackageName.ToLowerInvariant()));
                 if (ndir.Exists == false)
                 {
                     packref.Message = "Cache not found: " + ndir.FullName;
@@ -264,7 +264,7 @@ namespace Talritix.Common.Basic.DepScan
                     packref.Message = $"{packref.Version} no match in {dvsstr}";
                     return packref;
                 }
-                var nfile = new FileInfo(Path.Combine(ndir.FullName, dv.DirName, packref.PackageName + ".nuspec"));
+                var nfile = new FileInfo(Path.Combine(ndir.FullName, dv.DirName, packref.PackageName.ToLowerInvariant() + ".nuspec"));
                 if (nfile.Exists == false)
                 {
                     packref.Message = "File not found: " + nfile.FullName;
@@ -294,9 +294,7 @@ namespace Talritix.Common.Basic.DepScan
                 return new { Id = id, RawVer = ver };
             }).Select(x => new ReferenceData(x.Id, SafeVer(x.RawVer), false, depth)).ToArray();
 
-            // Children are recursed with depth 1 rather than depth + 1, so the depth given to
-            // nested ReferenceData only ever reaches 1 through the derefs built above.
-            packref.Children = derefs.Select(r => FillReferencesRecursive(projdata, r, 1)).ToArray();
+            packref.Children = derefs.Select(r => FillReferencesRecursive(projdata, r, depth + 1)).ToArray();
 
             return packref;
         }
@@ -309,9 +307,9 @@ namespace Talritix.Common.Basic.DepScan
 
             if (matches.Count == 0) return null;
 
-            // Only the last run of digits and dots is kept, so "[1.2.3, )" yields 1.2.3 and
-            // "1.0.0-beta.2" yields 2. Trimming dots keeps "1.2." from producing an empty part.
-            value = matches.Cast<Match>().Last().Value.Trim('.');
+            // Only the first run of digits and dots is kept, so "[1.2.3, )" yields 1.2.3 and
+            // "1.0.0-beta.2" yields 1.0.0. Trimming dots keeps "1.2." from producing an empty part.
+            value = matches.Cast<Match>().First().Value.Trim('.');
 
             var asints = value.Split('.').Select(p => int.Parse(p)).ToArray();
             var vers = new Version(asints.ElementAtOrDefault(0), asints.ElementAtOrDefault(1), asints.ElementAtOrDefault(2), asints.ElementAtOrDefault(3));
