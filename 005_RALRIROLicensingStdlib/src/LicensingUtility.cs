@@ -51,7 +51,7 @@ namespace RALRIRO.Licensing.Stdlib
 		public static bool IsValidAccountName(string name)
 		{
 			name ??= "";
-			return Regex.IsMatch(name, "^[a-z[a-z0-9]{2,62}$");
+			return Regex.IsMatch(name, "^[a-z][a-z0-9]{2,62}$");
 		}
 
 		public static bool IsValidContainerName(string name)

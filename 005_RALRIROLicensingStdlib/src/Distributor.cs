@@ -1,0 +1,9 @@
+namespace RALRIRO.Licensing.Stdlib
+{
+	/// <summary>
+	/// The service's distributor record, as carried by AddDistributorResponse.
+	/// </summary>
+	public sealed class Distributor
+	{
+	}
+}

@@ -1,0 +1,42 @@
+using System;
+
+namespace RALRIRO.Licensing.Stdlib
+{
+	/// <summary>
+	/// The service's job record; Name is also the name of the job's blob container.
+	/// </summary>
+	public sealed class Job
+	{
+		public string Id { get; set; }
+
+		public string Name { get; set; }
+
+		public string DisplayName { get; set; }
+
+		public int? Cases { get; set; }
+
+		public DateTime Created { get; set; }
+
+		public string CustomerId { get; set; }
+
+		public bool DashboardsFirst { get; set; }
+
+		public string Description { get; set; }
+
+		public bool Inactive { get; set; }
+
+		public string Info { get; set; }
+
+		public bool IsMobile { get; set; }
+
+		public string Logo { get; set; }
+
+		public DateTime? LastUpdate { get; set; }
+
+		public int? Sequence { get; set; }
+
+		public string Url { get; set; }
+
+		public string[] VartreeNames { get; set; }
+	}
+}
