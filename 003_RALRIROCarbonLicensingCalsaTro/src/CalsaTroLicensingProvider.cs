@@ -103,7 +103,7 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 			if (authresp == null)
 			{
 				authresp = await Client.BorrowIdAuthenticate(userId, password);
-				if (authresp.Result != LicenseKey.ResponseResult.Success)
+				if (authresp.Result != LicenseKey.LicensingResult.Success)
 				{
 					throw new CarbonException(130, $"Account Id '{userId}' authentication failed: {authresp.ErrorMessage}");
 				}
@@ -140,7 +140,7 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 			if (authresp == null)
 			{
 				authresp = await Client.FreeLicence(clientIdentifier);
-				if (authresp.Result != LicenseKey.ResponseResult.Success)
+				if (authresp.Result != LicenseKey.LicensingResult.Success)
 				{
 					throw new CarbonException(136, $"Failed to retrieve a free Carbon licence: {authresp.ErrorMessage}");
 				}
