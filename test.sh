@@ -9,4 +9,9 @@ if ! command -v mono >/dev/null; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete
 fi
 
+# Azurite, the blob storage emulator that the upload tests start, comes from stubs/package.json.
+if [ ! -x stubs/node_modules/.bin/azurite-blob ]; then
+  npm ci --prefix stubs --no-audit --no-fund
+fi
+
 dotnet test Talritix.sln

@@ -40,10 +40,11 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 		private readonly string _licbase;
 		private readonly string _apikey;
 		private readonly int _timeout = 20;
+		private readonly string _mimeurl;
 		private readonly List<UploadTData> uploadList = new();
 
 		/// <summary>
-		/// From mime-types.xml
+		/// From mime-types.xml, when no mime list address is given
 		/// </summary>
 		private const string MimeUrl = "https://files.example/reference/mime-types.xml";
 
@@ -63,12 +64,16 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 			  string apikey = null,
 			  [Description("Web service timeout seconds")]
 			  [DefaultValue(20)]
-			  int? timeout = null
+			  int? timeout = null,
+			  [Description("Mime types list address")]
+			  [DefaultValue(MimeUrl)]
+			  string mimeUrl = null
 			)
 		{
 			_apikey = apikey;
 			_licbase = licensingBaseAddress;
 			_timeout = timeout ?? _timeout;
+			_mimeurl = mimeUrl ?? MimeUrl;
 		}
 
 		public void Dispose() => Dispose(true);
@@ -647,7 +652,7 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 			{
 				using (HttpClient client = new HttpClient())
 				{
-					string xml = await client.GetStringAsync(MimeUrl);
+					string xml = await client.GetStringAsync(_mimeurl);
 					mimedoc = XDocument.Parse(xml);
 				}
 			}
@@ -668,6 +673,7 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 
 			UploadTData data = new UploadTData(job.Id, job.Name, cust.StorageKey, parameters, progress);
 			uploadList.Add(data);
+			data.IsRunning = true;
 
 			Thread thread = new Thread(new ParameterizedThreadStart(UploadProc));
 			thread.Start(data);
@@ -678,7 +684,24 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 		private async void UploadProc(object o)
 		{
 			UploadTData data = (UploadTData)o;
+			try
+			{
+				await UploadRun(data);
+			}
+			catch (Exception e)
+			{
+				data.Error = e;
+			}
 
+			// All done
+			data.EndTime = DateTime.UtcNow;
+			data.IsRunning = false;
+			double etime = data.EndTime.Value.Subtract(data.StartTime).TotalSeconds;
+			data.Progress.Report($"END|{data.UploadCount}|{data.UploadBytes}|{data.SkipCount}|{data.SkipBytes}|{etime:F1}");
+		}
+
+		private async Task UploadRun(UploadTData data)
+		{
 			// Extract parameters
 			DirectoryInfo[] dirs = data.Parameters.Sources.OfType<DirectoryInfo>().ToArray();
 			FileInfo[] files = data.Parameters.Sources.OfType<FileInfo>().ToArray();
@@ -687,7 +710,6 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 
 			// You're off!
 			data.Progress.Report($"START|{MaxParallelUploads}|{data.JobId}|{data.JobName}|{commonRoot.FullName}");
-			data.IsRunning = true;
 
 			// Check that the target blob container exists on the storage account
 			BlobContainerClient cc = new BlobContainerClient(data.StorageConnect, data.JobName);
@@ -724,8 +746,7 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 
 			// Main upload
 			IEnumerable<FileInfo> filelist =
-				files.Concat(dirs.Select(d => d.EnumerateFiles("*", SearchOption.AllDirectories))
-					.Aggregate((src, collect) => src.Concat(collect)));
+				files.Concat(dirs.SelectMany(d => d.EnumerateFiles("*", SearchOption.AllDirectories)));
 			ParallelOptions popts = new ParallelOptions
 			{
 				CancellationToken = data.CTS.Token,
@@ -735,12 +756,6 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 				f => Task.Run(() => UploadOneAsync(f, data, sourceRootPfxLen, tuplist, cc))
 			);
 			await Task.WhenAll(tasks);
-
-			// All done
-			data.EndTime = DateTime.UtcNow;
-			data.IsRunning = false;
-			double etime = data.EndTime.Value.Subtract(data.StartTime).TotalSeconds;
-			data.Progress.Report($"END|{data.UploadCount}|{data.UploadBytes}|{data.SkipCount}|{data.SkipBytes}|{etime:F1}");
 		}
 
 		private sealed class UploadTData

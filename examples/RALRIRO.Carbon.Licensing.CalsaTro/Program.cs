@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using RALRIRO.Carbon.Licensing.Shared;
@@ -11,7 +12,9 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro.Example
 	/// <summary>
 	/// Does a host program's part: creates the provider from its settings, makes a customer, a job
 	/// and a user and links them, prints the navigation data and the report, then tries to sign in.
-	/// Usage: &lt;service address&gt; &lt;api key&gt;
+	/// Given a folder and a mime list address, it goes on to upload the folder for the job, lists
+	/// the job's blobs and prints the comparison.
+	/// Usage: &lt;service address&gt; &lt;api key&gt; [&lt;folder&gt; &lt;mime list address&gt;]
 	/// </summary>
 	internal static class Program
 	{
@@ -19,10 +22,10 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro.Example
 		{
 			if (args.Length < 2)
 			{
-				Console.WriteLine("Usage: <service address> <api key>");
+				Console.WriteLine("Usage: <service address> <api key> [<folder> <mime list address>]");
 				return 1;
 			}
-			using var disposable = new CalsaTroLicensingProvider(licensingBaseAddress: args[0], apikey: args[1]);
+			using var disposable = new CalsaTroLicensingProvider(licensingBaseAddress: args[0], apikey: args[1], mimeUrl: args.ElementAtOrDefault(3));
 			ILicensingProvider provider = disposable;
 			Console.WriteLine(provider.Description);
 
@@ -51,6 +54,20 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro.Example
 			{
 				Console.WriteLine($"LoginId refused: {ex.Code} {ex.Message}");
 			}
+			if (args.Length < 4)
+				return 0;
+
+			var ended = new TaskCompletionSource();
+			var progress = new Progress<string>(line =>
+			{
+				Console.WriteLine(line);
+				if (line.StartsWith("END|")) ended.TrySetResult();
+			});
+			await provider.StartJobUpload(new UploadParameters { JobId = job.Id, Sources = new FileSystemInfo[] { new DirectoryInfo(args[2]) } }, progress);
+			await ended.Task;
+			await foreach (var blob in provider.ListJobBlobs(customer.Name, job.Name))
+				Console.WriteLine($"Blob {blob.Name} {blob.Length} {blob.ContentType} {blob.Modified:s}");
+			Console.WriteLine(await provider.RunComparison());
 			return 0;
 		}
 	}

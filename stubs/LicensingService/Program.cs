@@ -1,15 +1,19 @@
 // Stand-in for the maker's licensing web service, which can't be had here. It keeps customers,
 // jobs and users in memory, starting empty, and answers every LicensingClient call. It stands for
-// a licence server, so it grants no licence: every sign-in is refused.
+// a licence server, so it grants no licence: every sign-in is refused. The setting
+// StorageConnection (command line --StorageConnection=... or environment) is the blob storage
+// connection string it gives each customer stored without one; /mime-types.xml is a mime list.
 // Start: dotnet run --project stubs/LicensingService -- --urls http://127.0.0.1:<port>
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using RALRIRO.Licensing.Stdlib;
 
 var app = WebApplication.CreateBuilder(args).Build();
+var storage = app.Configuration["StorageConnection"];
 
 var gate = new object();
 var customers = new Dictionary<string, Customer>();
@@ -80,7 +84,11 @@ app.MapGet("/users/{id}/jobs", (string id) => Locked(() =>
 app.MapGet("/users/{id}/customers", (string id) => Locked(() =>
 	users.TryGetValue(id, out var u) ? Named(customers.Values, u.CloudCustomerNames, c => c.Name) : new Customer[0]));
 
-app.MapPut("/customers", (Customer c) => Locked(() => new UpsertResult<Customer> { Item = customers[c.Id] = c }));
+app.MapPut("/customers", (Customer c) => Locked(() =>
+{
+	c.StorageKey ??= storage;
+	return new UpsertResult<Customer> { Item = customers[c.Id] = c };
+}));
 app.MapPut("/jobs", (Job j) => Locked(() => new UpsertResult<Job> { Item = jobs[j.Id] = j }));
 app.MapPut("/users", (User u) => Locked(() => new UpsertResult<User> { Item = users[u.Id] = u }));
 app.MapDelete("/customers/{id}", (string id) => Locked(() => customers.Remove(id)));
@@ -100,5 +108,7 @@ IResult JobUser(string jobId, string userId, bool connect)
 }
 app.MapPost("/jobs/{jobId}/users/{userId}", (string jobId, string userId) => JobUser(jobId, userId, true));
 app.MapDelete("/jobs/{jobId}/users/{userId}", (string jobId, string userId) => JobUser(jobId, userId, false));
+
+app.MapGet("/mime-types.xml", () => Results.File(Path.Combine(AppContext.BaseDirectory, "mime-types.xml"), "application/xml"));
 
 app.Run();
