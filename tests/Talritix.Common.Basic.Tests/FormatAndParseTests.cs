@@ -26,6 +26,7 @@ namespace Talritix.Common.Basic.Tests
                 "│       │        │",
                 "└───────┴────────┘",
             }, lines);
+            Assert.Equal("│ alp │ 1,2 │", new object[] { new Row { Name = "alpha", Values = new[] { 1, 2 } } }.Tablize(3).ElementAt(3));
             Assert.Equal(new[] { "Tablize - NULL" }, ((object[])null).Tablize());
             Assert.Equal(new[] { "Tablize - EMPTY" }, new object[0].Tablize());
             Assert.Equal(new[] { "Tablize - EMPTY" }, new string[0].TablizeTsv());

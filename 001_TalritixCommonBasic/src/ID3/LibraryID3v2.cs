@@ -30,8 +30,7 @@ public enum FrameType : int
  /// </summary>
  internal sealed class w<T1, T2>
 {
-    public w(T1 value, T2 tokens) { this.value = value; this.tokens = tokens; }
-    public readonly T1 value;
+    public w(T1 value, T2 tokens) { this.tokens = tokens; }
     public readonly T2 tokens;
 }
 
