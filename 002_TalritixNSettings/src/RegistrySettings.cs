@@ -311,7 +311,7 @@ namespace Talritix.NSettings
         if (s == null)
           return fallback;
         // Only text written in the round-trip "o" format parses; other date text throws.
-        return DateTime.ParseExact(s, "o", DateTimeFormatInfo.InvariantInfo);
+        return DateTime.ParseExact(s, "o", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.RoundtripKind);
       }
     }
 
@@ -344,11 +344,15 @@ namespace Talritix.NSettings
       {
         if (root == null)
           return fallback;
-        var str = (string) root.GetValue(key, null);
-        if (str == null)
+        var value = root.GetValue(key, null);
+        if (value == null)
           return fallback;
+        // Ints and bools come back as DWORDs and longs as QWORDs, not text; bools decode through
+        // the same int mapping as GetCoreBool.
+        if (value is int && (typeof(T) == typeof(bool) || typeof(T) == typeof(bool?)))
+          value = DecodeBoolFromInt((int) value);
         var conv = TypeDescriptor.GetConverter(typeof(T));
-        return (T) conv.ConvertFromInvariantString(str);
+        return (T) conv.ConvertFromInvariantString(Convert.ToString(value, CultureInfo.InvariantCulture));
       }
     }
 
@@ -501,9 +505,11 @@ namespace Talritix.NSettings
                                                                 s)));
       }
 
+      // Buffers export as the same binhex text that XmlFileSettings keeps.
+      var bytes = value as byte[];
       return new XElement(ExportElementSettingName,
                           new XAttribute(ExportAttrName, key),
-                          value);
+                          bytes != null ? EncodeBufferToBinhex(bytes) : value);
     }
 
     /// <summary>

@@ -894,7 +894,7 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 		/// </summary>
 		private static string NameAdjust(string fullname)
 		{
-			if (LowerDirs.Any(d => Regex.IsMatch(fullname, Regex.Escape(d), RegexOptions.IgnoreCase)))
+			if (LowerDirs.Any(d => Regex.IsMatch(fullname, Regex.Escape(d.Replace('\\', Path.DirectorySeparatorChar)), RegexOptions.IgnoreCase)))
 			{
 				var filename = Path.GetFileName(fullname).ToLowerInvariant();
 				var dir = Path.GetDirectoryName(fullname);

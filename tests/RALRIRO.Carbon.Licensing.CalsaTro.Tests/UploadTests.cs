@@ -70,6 +70,7 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro.Tests
             data.CreateSubdirectory("sub");
             File.WriteAllBytes(Path.Combine(data.FullName, "sub", "raw.dat"), new byte[] { 1, 2, 0, 3 });
             File.WriteAllText(Path.Combine(data.FullName, "sub", "readme.dat"), "text without an extension we know");
+            File.WriteAllText(Path.Combine(data.CreateSubdirectory("CaseData").FullName, "Mixed.TXT"), "case");
             var single = new FileInfo(Path.Combine(root.FullName, "single.json"));
             File.WriteAllText(single.FullName, "{}");
             return (data, single);
@@ -91,13 +92,13 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro.Tests
             await provider.StartJobUpload(new UploadParameters { JobId = job.Id, Sources = new FileSystemInfo[] { data, single } }, first);
             var lines = first.WaitEnd();
             Assert.StartsWith($"START|4|{job.Id}|{job.Name}|{data.Parent.FullName}", lines[0]);
-            Assert.Equal(new[] { "UPLOAD|data/notes.txt|11", "UPLOAD|data/sub/raw.dat|4", "UPLOAD|data/sub/readme.dat|33", "UPLOAD|single.json|2" }, first.Starting("UPLOAD").OrderBy(l => l));
-            Assert.StartsWith("END|4|50|0|0|", lines.Last());
+            Assert.Equal(new[] { "UPLOAD|data/CaseData/mixed.txt|4", "UPLOAD|data/notes.txt|11", "UPLOAD|data/sub/raw.dat|4", "UPLOAD|data/sub/readme.dat|33", "UPLOAD|single.json|2" }, first.Starting("UPLOAD").OrderBy(l => l));
+            Assert.StartsWith("END|5|54|0|0|", lines.Last());
 
             var blobs = await Blobs(cust.Name, job.Name);
-            Assert.Equal(new[] { "data/notes.txt", "data/sub/raw.dat", "data/sub/readme.dat", "single.json" }, blobs.Select(b => b.Name));
-            Assert.Equal(new[] { "text/plain", "application/octet-stream", "text/plain", "application/json" }, blobs.Select(b => b.ContentType));
-            Assert.Equal(new long[] { 11, 4, 33, 2 }, blobs.Select(b => b.Length));
+            Assert.Equal(new[] { "data/CaseData/mixed.txt", "data/notes.txt", "data/sub/raw.dat", "data/sub/readme.dat", "single.json" }, blobs.Select(b => b.Name));
+            Assert.Equal(new[] { "text/plain", "text/plain", "application/octet-stream", "text/plain", "application/json" }, blobs.Select(b => b.ContentType));
+            Assert.Equal(new long[] { 4, 11, 4, 33, 2 }, blobs.Select(b => b.Length));
             Assert.All(blobs, b => Assert.True(b.Created <= b.Modified && b.Modified > DateTime.UtcNow.AddMinutes(-5)));
 
             var notes = Path.Combine(data.FullName, "notes.txt");
@@ -106,10 +107,10 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro.Tests
             var again = new Lines();
             await provider.StartJobUpload(new UploadParameters { JobId = job.Id, Sources = new FileSystemInfo[] { data, single }, NewAndChangedOnly = true }, again);
             lines = again.WaitEnd();
-            Assert.StartsWith("BLOBLIST|4|", lines[1]);
-            Assert.Equal(3, again.Starting("SKIP").Length);
+            Assert.StartsWith("BLOBLIST|5|", lines[1]);
+            Assert.Equal(4, again.Starting("SKIP").Length);
             Assert.Equal("UPLOAD|data/notes.txt|13", Assert.Single(again.Starting("UPLOAD")));
-            Assert.StartsWith("END|1|13|3|39|", lines.Last());
+            Assert.StartsWith("END|1|13|4|43|", lines.Last());
         }
 
         [Fact]

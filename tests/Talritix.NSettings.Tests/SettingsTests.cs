@@ -54,6 +54,8 @@ namespace Talritix.NSettings.Tests
                 s.Put("g", "bool", true);
                 s.Put("g", "bytes", new byte[] { 0, 0xAB, 0xFF });
                 s.Put("g", "date", when);
+                var utc = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+                s.Put("g", "utc", utc);
                 s.Put("g", "double", 0.1 + 0.2);
                 s.Put("g", "float", 1.1f);
                 s.Put("g", "decimal", 12.345m);
@@ -69,12 +71,20 @@ namespace Talritix.NSettings.Tests
                 Assert.True(s.GetBool("g", "bool", false));
                 Assert.Equal(new byte[] { 0, 0xAB, 0xFF }, s.GetBuffer("g", "bytes", null));
                 Assert.Equal(when, s.GetDateTime("g", "date"));
+                var utcBack = s.GetDateTime("g", "utc").Value;
+                // The registry keeps the round-trip "o" text; the XML file's DateTime converter
+                // keeps the clock time only.
+                Assert.Equal((utc.Ticks, kind == "xml" ? DateTimeKind.Unspecified : DateTimeKind.Utc), (utcBack.Ticks, utcBack.Kind));
                 Assert.Equal(0.1 + 0.2, s.GetDouble("g", "double", 0));
                 Assert.Equal(1.1f, s.GetFloat("g", "float"));
                 Assert.Equal(12.345m, s.GetDecimal("g", "decimal", 0));
                 Assert.Equal(id, s.GetGuid("g", "guid", Guid.Empty));
                 Assert.Equal(id, s.Get("g", "guid", Guid.Empty));
                 Assert.Equal(12.345m, s.Get<decimal?>("g", "decimal", null));
+                Assert.Equal(-7, s.Get("g", "int", 0));
+                Assert.Equal(-7, s.Get<int?>("g", "int", null));
+                Assert.Equal(1L << 40, s.Get("g", "long", 0L));
+                Assert.True(s.Get("g", "bool", false));
 
                 Assert.Null(s.Get("g", "none"));
                 Assert.Equal("fb", s.Get("g", "none", "fb"));
@@ -153,6 +163,7 @@ namespace Talritix.NSettings.Tests
                 var s = store.Settings;
                 s.Put("grp", "k", "v");
                 s.Put("grp", "list", new[] { "p", null });
+                s.Put("grp", "bytes", new byte[] { 0x0A, 0xFF });
                 var export = s.Export();
 
                 Assert.Equal(s.GetType().Name, (string)export.Element("processor").Element("name"));
@@ -163,6 +174,7 @@ namespace Talritix.NSettings.Tests
                     Assert.Equal(new[] { store.Name, "Product", "1.2" }, args.Elements().Select(e => (string)e));
                 var group = export.Element("settings").Elements("group").Single(g => (string)g.Attribute("name") == "grp");
                 Assert.Equal("v", (string)group.Elements("setting").Single(e => (string)e.Attribute("name") == "k"));
+                Assert.Equal("0AFF", (string)group.Elements("setting").Single(e => (string)e.Attribute("name") == "bytes"));
                 var list = group.Elements("setting").Single(e => (string)e.Attribute("name") == "list");
                 Assert.Equal(new[] { "1", "-1" }, list.Elements("string").Select(e => (string)e.Attribute("length")));
             }
