@@ -73,6 +73,8 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro.Tests
             File.WriteAllText(Path.Combine(data.CreateSubdirectory("CaseData").FullName, "Mixed.TXT"), "case");
             var single = new FileInfo(Path.Combine(root.FullName, "single.json"));
             File.WriteAllText(single.FullName, "{}");
+            // Blob times come back in whole seconds, so files written just now could look newer than their blobs.
+            foreach (var f in root.EnumerateFiles("*", SearchOption.AllDirectories)) f.LastWriteTimeUtc = DateTime.UtcNow.AddMinutes(-1);
             return (data, single);
         }
 
