@@ -27,7 +27,7 @@ namespace RALRIRO.Licensing.Stdlib
 
         public override string ToString()
         {
-            return $"({Id},{Password},{Mac})";
+            return $"({Id},{Mac})";
         }
     }
 }

@@ -27,7 +27,7 @@ namespace RALRIRO.Licensing.Stdlib
 
         public override string ToString()
         {
-            return $"({Name},{Password},{Mac})";
+            return $"({Name},{Mac})";
         }
     }
 }

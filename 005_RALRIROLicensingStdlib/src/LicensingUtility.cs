@@ -16,8 +16,8 @@ namespace RALRIRO.Licensing.Stdlib
 		private static readonly char[] BadFullBlobChars = Path.GetInvalidFileNameChars().Except("/".ToCharArray()).ToArray();
 
 		/// <summary>
-		/// Spaces become hyphens, then the text is lower-cased and outer hyphens are trimmed. Other
-		/// characters are dropped and hyphen runs are collapsed. Null, or input left empty, gives
+		/// Spaces become hyphens, then the text is lower-cased. Other characters are dropped, outer
+		/// hyphens are trimmed and hyphen runs are collapsed. Null, or input left empty, gives
 		/// null. Example: "My Job!" becomes "my-job".
 		/// </summary>
 		public static string MakeContainerName(string input)
@@ -27,8 +27,8 @@ namespace RALRIRO.Licensing.Stdlib
 				return null;
 			}
 			input = input.Replace(" ", "-");
-			input = input.ToLower().Trim("-".ToCharArray());
-			input = Regex.Replace(input, "[^a-z0-9-]", "");
+			input = input.ToLower();
+			input = Regex.Replace(input, "[^a-z0-9-]", "").Trim("-".ToCharArray());
 			// One pass only halves each run, so it repeats until no double hyphen remains.
 			while (input.Contains("--"))
 			{
@@ -57,7 +57,7 @@ namespace RALRIRO.Licensing.Stdlib
 		public static bool IsValidContainerName(string name)
 		{
 			name ??= "";
-			return Regex.IsMatch(name, "(?=^.{3,63}$)(?!.*--)[^-][a-z0-9-]*[^-]");
+			return Regex.IsMatch(name, "(?=^.{3,63}$)(?!.*--)[a-z0-9][a-z0-9-]*[a-z0-9]$");
 		}
 
 		public static bool IsValidSimpleBlobName(string name)

@@ -9,7 +9,7 @@ namespace RALRIRO.Licensing.Stdlib
 
 		public override string ToString()
 		{
-			var names = string.Join(",", Names);
+			var names = string.Join(",", Names ?? new string[0]);
 			return "([" + names + "])";
 		}
 	}

@@ -22,8 +22,8 @@ namespace RALRIRO.Licensing.Stdlib
 
 		public override string ToString()
         {
-            // Mac is left out of this output.
-            return $"({Name},{Password})";
+            // Mac and the password are left out of this output.
+            return $"({Name})";
         }
     }
 }

@@ -35,6 +35,7 @@ namespace RALRIRO.Licensing.Tests
 
             var ex = await Assert.ThrowsAsync<ApplicationException>(() => client.NameAuthenticate("someone", "pw"));
             Assert.Contains("grants no licence", ex.Message);
+            Assert.DoesNotContain("secret", new NameAuthenticateRequest("someone", "secret").ToString());
         }
 
         [Fact]
@@ -147,6 +148,7 @@ namespace RALRIRO.Licensing.Tests
             Assert.False(LicensingUtility.IsValidContainerName("my--job"));
             Assert.False(LicensingUtility.IsValidContainerName("-job"));
             Assert.False(LicensingUtility.IsValidContainerName("jo"));
+            Assert.False(LicensingUtility.IsValidContainerName("My_Job"));
 
             Assert.True(LicensingUtility.IsValidSimpleBlobName("data.txt"));
             Assert.False(LicensingUtility.IsValidSimpleBlobName("a/b"));
