@@ -104,9 +104,9 @@ namespace Talritix.Common.Basic.Tests
         {
             var root = Directory.CreateTempSubdirectory("depscan").FullName;
             File.WriteAllText(Path.Combine(root, "R.csproj"),
-                "<Project Sdk=\"Microsoft.NET.Sdk\"><ItemGroup><PackageReference Include=\"A\" Version=\"[1.0, 2.0)\" /><PackageReference Include=\"B\" Version=\"[1.2.3, )\" /><PackageReference Include=\"C\" /></ItemGroup></Project>");
+                "<Project Sdk=\"Microsoft.NET.Sdk\"><ItemGroup><PackageReference Include=\"A\" Version=\"[1.0, 2.0)\" /><PackageReference Include=\"B\" Version=\"[1.2.3, )\" /><PackageReference Include=\"C\" /><PackageReference Include=\"D\" Version=\"(, 2.0)\" /></ItemGroup></Project>");
             var refs = new DepScanner(root).Scan().Projects.Single().Refs;
-            Assert.Equal(new[] { new Version(1, 0, 0, 0), new Version(1, 2, 3, 0), null }, refs.Select(r => r.Version));
+            Assert.Equal(new[] { new Version(1, 0, 0, 0), new Version(1, 2, 3, 0), null, null }, refs.Select(r => r.Version));
         }
 
         [Fact]
@@ -116,8 +116,8 @@ namespace Talritix.Common.Basic.Tests
             var scanner = new DepScanner(root);
             Assert.False(scanner.Scan().HasResults);
             File.WriteAllText(Path.Combine(root, "X.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\" />");
-            scanner.CancelScan();
-            Assert.Throws<OperationCanceledException>(() => scanner.Scan());
+            Assert.Throws<OperationCanceledException>(() => scanner.Scan(null, new CancelProgress(scanner)));
+            Assert.Single(scanner.Scan().Projects);
         }
 
         [Fact]
@@ -149,6 +149,13 @@ namespace Talritix.Common.Basic.Tests
             var odd = deploy.Element("node");
             Assert.Equal("8:_ABC.DEF", (string)odd.Attribute("data"));
             Assert.Equal("8:Setup", (string)odd.Element("Name"));
+        }
+
+        sealed class CancelProgress : IProgress<string>
+        {
+            readonly DepScanner scanner;
+            public CancelProgress(DepScanner scanner) => this.scanner = scanner;
+            public void Report(string value) => scanner.CancelScan();
         }
 
         sealed class SyncProgress : IProgress<string>

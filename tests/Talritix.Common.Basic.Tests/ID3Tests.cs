@@ -35,7 +35,10 @@ namespace Talritix.Common.Basic.Tests
             var v4 = new ID3Frame(4) { Id = "TIT2" };
             v4.DataLength = 0x7F;
             Assert.Equal(0x7F, v4.DataLength);
-            v4.DataLength = 256;
+            v4.DataLength = 300;
+            Assert.Equal((byte)0x02, v4.Header[6]);
+            Assert.Equal(300, v4.DataLength);
+            v4.Header[7] = 0x80;
             Assert.Throws<NotSupportedException>(() => v4.DataLength);
         }
 

@@ -20,7 +20,7 @@ namespace Talritix.Common.Basic.DepScan
         static readonly Guid[] CsprojTypes = { Guid.Parse("9A19103F-16F7-4668-BE54-9A1E7A4F7556"), Guid.Parse("FAE04EC0-301F-11D3-BF4B-00C04F79EFBC") };
 
         readonly DirectoryInfo scanDir;
-        readonly CancellationTokenSource cts = new CancellationTokenSource();
+        CancellationTokenSource cts = new CancellationTokenSource();
 
         /// <summary>
         /// Both maps are reset at the start of every Scan, so results reflect only the latest scan.
@@ -46,7 +46,9 @@ namespace Talritix.Common.Basic.DepScan
 
             // MaxDegreeOfParallelism is 1 because specMap and refMap are plain dictionaries
             // written during project parsing; raising it would let several threads mutate them at
-            // once. The token makes CancelScan stop the loop with an OperationCanceledException.
+            // once. The token makes CancelScan stop the loop with an OperationCanceledException;
+            // a scan after a cancelled one gets a fresh token.
+            if (cts.IsCancellationRequested) cts = new CancellationTokenSource();
             var popts = new ParallelOptions { CancellationToken = cts.Token, MaxDegreeOfParallelism = 1 };
             ConcurrentBag<SolutionData> solset = new ConcurrentBag<SolutionData>();
             ConcurrentBag<ProjectData> projset = new ConcurrentBag<ProjectData>();
@@ -176,7 +178,7 @@ namespace Talritix.Common.Basic.DepScan
                 var info = new FileInfo(Path.Combine(file.DirectoryName, keyfile));
                 if (info.Exists)
                 {
-                    var csp = new RSACryptoServiceProvider();
+                    using var csp = new RSACryptoServiceProvider();
                     csp.ImportCspBlob(File.ReadAllBytes(info.FullName));
                     var rsaparms = csp.ExportParameters(false);
                     // Only the first eight bytes of the public modulus are kept as a short key
@@ -204,7 +206,7 @@ namespace Talritix.Common.Basic.DepScan
                 var v_include = (string)e.Attribute("Version");
                 if (v_include == null) v_include = e.Element("Version")?.Value;
                 return new { Include = p_include, Version = v_include };
-            }).Select(x => new ReferenceData(x.Include, SafeVer(x.Version), true, 0)).ToArray();
+            }).Where(x => x.Include != null).Select(x => new ReferenceData(x.Include, SafeVer(x.Version), true, 0)).ToArray();
 
             projdata.Refs = packrefs.Select(r => FillReferencesRecursive(projdata, r, 1)).ToArray();
 
@@ -303,13 +305,14 @@ namespace Talritix.Common.Basic.DepScan
         {
             if (value == null) return null;
 
-            var matches = Regex.Matches(value, @"([0-9.]+)");
+            var matches = Regex.Matches(value, @"^[^,0-9]*([0-9.]+)");
 
             if (matches.Count == 0) return null;
 
-            // Only the first run of digits and dots is kept, so "[1.2.3, )" yields 1.2.3 and
-            // "1.0.0-beta.2" yields 1.0.0. Trimming dots keeps "1.2." from producing an empty part.
-            value = matches.Cast<Match>().First().Value.Trim('.');
+            // Only the first run of digits and dots before any comma is kept, so "[1.2.3, )" yields
+            // 1.2.3, "1.0.0-beta.2" yields 1.0.0 and "(, 2.0)", having no lower bound, yields null.
+            // Trimming dots keeps "1.2." from producing an empty part.
+            value = matches.Cast<Match>().First().Groups[1].Value.Trim('.');
 
             var asints = value.Split('.').Select(p => int.Parse(p)).ToArray();
             var vers = new Version(asints.ElementAtOrDefault(0), asints.ElementAtOrDefault(1), asints.ElementAtOrDefault(2), asints.ElementAtOrDefault(3));

@@ -61,18 +61,21 @@ namespace Talritix.Common.Basic.ID3 {
 					// 00 is 256.
 					return (Header[4] << 24) | (Header[5] << 16) | (Header[6] << 8) | Header[7];
 				}
-				// Version 4 sizes may use 7 bits per byte or plain bytes; they agree only when
-				// every byte is below 0x80, so any other case is rejected rather than guessed.
+				// Version 4 sizes use 7 bits per byte, so 00 00 02 00 is 256; a byte of 0x80 or more
+				// cannot be part of such a size, so that case is rejected rather than guessed.
 				int len1 = (Header[4] << 21) | (Header[5] << 14) | (Header[6] << 7) | Header[7];
 				int len2 = (Header[4] << 24) | (Header[5] << 16) | (Header[6] << 8) | Header[7];
-				if (len1 != len2) {
+				if (((Header[4] | Header[5] | Header[6] | Header[7]) & 0x80) != 0) {
 					throw new NotSupportedException(string.Format("v2.4 frame '{0}' with ambiguous length encoding ({1}/{2})", Id, len1, len2));
 				}
-				return len2;
+				return len1;
 			}
 			set {
 				// BitConverter yields the host byte order; reversing gives big-endian only on
-				// little-endian hosts. No 7-bit encoding is applied for version 4.
+				// little-endian hosts. Version 4 first spreads the value over 7 bits per byte.
+				if (majorVersion != 3) {
+					value = (value & 0x7F) | ((value & 0x3F80) << 1) | ((value & 0x1FC000) << 2) | ((value & 0xFE00000) << 3);
+				}
 				byte[] clip = BitConverter.GetBytes(value).Reverse().ToArray();
 				Buffer.BlockCopy(clip, 0, Header, 4, clip.Length);
 			}
