@@ -151,9 +151,8 @@ namespace RALRIRO.Carbon.Shared
             var settings = new T();
             var type = settings.GetType();
 
-            // The joiner is split as separate characters, so "\r\n" splits on each one and yields
-            // empty lines, which then fail the format check.
-            var lines = joined.Split(joiner.ToCharArray());
+            // The joiner is split on as a whole, so "\r\n" leaves no empty lines between entries.
+            var lines = joined.Split(joiner);
             foreach (var line in lines)
             {
                 // The name must be word characters only; the value is everything after the first

@@ -25,7 +25,8 @@ namespace RALRIRO.Carbon.Shared.Tests
             Assert.Null(CommonUtil.DeserializeSimpleJoined<XSpecProperties>("Level=").Level);
             Assert.Equal("x=y", CommonUtil.DeserializeSimpleJoined<XSpecProperties>("Level=x=y", "|").Level);
 
-            Assert.Equal(150, Assert.Throws<CarbonException>(() => CommonUtil.DeserializeSimpleJoined<XSpecProperties>("Level=1\r\nTopInsert=2", "\r\n")).Code);
+            Assert.True(CommonUtil.DeserializeSimpleJoined<XSpecProperties>(sp.Serialize("\r\n"), "\r\n").SameAs(sp));
+            Assert.Equal(150, Assert.Throws<CarbonException>(() => CommonUtil.DeserializeSimpleJoined<XSpecProperties>("Level=1\nbad")).Code);
             Assert.Equal(152, Assert.Throws<CarbonException>(() => CommonUtil.DeserializeSimpleJoined<XSpecProperties>("Nope=1")).Code);
         }
 
