@@ -73,6 +73,9 @@ namespace Talritix.NSettings
 
     protected override void SaveCore(string group, string key, object value)
     {
+      // A delete of a missing value returns before the writable open could create its group.
+      if (value == null && !ContainsKeyCore(group, key))
+        return;
       using (var folder = MakeKey(group, true))
       {
         // Saving null removes the value instead of storing it; a missing value is not an error.
@@ -418,6 +421,9 @@ namespace Talritix.NSettings
 
     protected override bool DeleteKeyCore(string group, string key)
     {
+      // Checked read-only first, since opening for writing would create a missing group.
+      if (!ContainsKeyCore(group, key))
+        return false;
       using (var folder = MakeKey(group, true))
       {
         var qualifies = folder.GetValueNames().Contains(key);

@@ -47,8 +47,8 @@ namespace Talritix.NSettings
         {
             var groupE = FindGroup(group);
             // Saving into an unknown group creates its element first, so the first Put to a new
-            // group needs no separate step.
-            if(groupE == null) { groupE = MakeGroup(group); groups.Add(groupE); }
+            // group needs no separate step; a delete there has nothing to remove.
+            if(groupE == null) { if(value == null) return; groupE = MakeGroup(group); groups.Add(groupE); }
             var keyE = FindKey(groupE, key);
             // A null value means delete: the setting is removed if it is present, and nothing is
             // added otherwise.
