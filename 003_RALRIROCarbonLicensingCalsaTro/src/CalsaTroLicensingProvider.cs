@@ -752,10 +752,8 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 				CancellationToken = data.CTS.Token,
 				MaxDegreeOfParallelism = Math.Min(MaxParallelUploads, Environment.ProcessorCount)
 			};
-			IEnumerable<Task> tasks = filelist.Select(
-				f => Task.Run(() => UploadOneAsync(f, data, sourceRootPfxLen, tuplist, cc))
-			);
-			await Task.WhenAll(tasks);
+			await Parallel.ForEachAsync(filelist, popts,
+				async (f, ct) => await UploadOneAsync(f, data, sourceRootPfxLen, tuplist, cc));
 		}
 
 		private sealed class UploadTData
@@ -851,7 +849,8 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 						try
 						{
 							char[] cbuff = new char[TasteLength];
-							int ccount = utf8dec.GetChars(readbuff, 0, len, cbuff, 0, true);
+							int ccount;
+							lock (utf8dec) ccount = utf8dec.GetChars(readbuff, 0, len, cbuff, 0, true);
 							bool badchars = cbuff.Take(ccount).Any(c => NonTextChars.Contains(c));
 							mimetype = badchars ? MimeBinary : MimeText;
 						}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -53,6 +54,21 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro.Tests
             public string[] Starting(string kind) => All.Where(l => l.StartsWith(kind + "|")).ToArray();
         }
 
+        /// <summary>
+        /// Counts the file uploads in flight from the provider's START and END trace lines.
+        /// </summary>
+        sealed class InFlight : TraceListener
+        {
+            int now;
+            public int Most;
+            public override void Write(string message) { }
+            public override void WriteLine(string message)
+            {
+                if (message.Contains("] START ")) Most = Math.Max(Most, Interlocked.Increment(ref now));
+                else if (message.EndsWith("] END")) Interlocked.Decrement(ref now);
+            }
+        }
+
         static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
 
         async Task<(Customer, Job)> MakeJob()
@@ -91,8 +107,12 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro.Tests
             var (cust, job) = await MakeJob();
             var (data, single) = MakeSources();
             var first = new Lines();
+            var inFlight = new InFlight();
+            Trace.Listeners.Add(inFlight);
             await provider.StartJobUpload(new UploadParameters { JobId = job.Id, Sources = new FileSystemInfo[] { data, single } }, first);
             var lines = first.WaitEnd();
+            Trace.Listeners.Remove(inFlight);
+            Assert.InRange(inFlight.Most, 1, Math.Min(4, Environment.ProcessorCount));
             Assert.StartsWith($"START|4|{job.Id}|{job.Name}|{data.Parent.FullName}", lines[0]);
             Assert.Equal(new[] { "UPLOAD|data/CaseData/mixed.txt|4", "UPLOAD|data/notes.txt|11", "UPLOAD|data/sub/raw.dat|4", "UPLOAD|data/sub/readme.dat|33", "UPLOAD|single.json|2" }, first.Starting("UPLOAD").OrderBy(l => l));
             Assert.StartsWith("END|5|54|0|0|", lines.Last());
