@@ -62,7 +62,7 @@ namespace Talritix.Common.Basic.Tests
         {
             var root = MakeTree();
             var progress = new List<string>();
-            var result = new DepScanner(root).Scan(new[] { "SKIPME" }, new SyncProgress(progress));
+            var result = new DepScanner(root).Scan(new[] { "SKIPME" }, new SyncProgress(progress.Add));
 
             Assert.True(result.HasResults);
             Assert.Equal(2, progress.Count);
@@ -116,7 +116,7 @@ namespace Talritix.Common.Basic.Tests
             var scanner = new DepScanner(root);
             Assert.False(scanner.Scan().HasResults);
             File.WriteAllText(Path.Combine(root, "X.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\" />");
-            Assert.Throws<OperationCanceledException>(() => scanner.Scan(null, new CancelProgress(scanner)));
+            Assert.Throws<OperationCanceledException>(() => scanner.Scan(null, new SyncProgress(_ => scanner.CancelScan())));
             Assert.Single(scanner.Scan().Projects);
         }
 
@@ -151,18 +151,11 @@ namespace Talritix.Common.Basic.Tests
             Assert.Equal("8:Setup", (string)odd.Element("Name"));
         }
 
-        sealed class CancelProgress : IProgress<string>
-        {
-            readonly DepScanner scanner;
-            public CancelProgress(DepScanner scanner) => this.scanner = scanner;
-            public void Report(string value) => scanner.CancelScan();
-        }
-
         sealed class SyncProgress : IProgress<string>
         {
-            readonly List<string> lines;
-            public SyncProgress(List<string> lines) => this.lines = lines;
-            public void Report(string value) => lines.Add(value);
+            readonly Action<string> report;
+            public SyncProgress(Action<string> report) => this.report = report;
+            public void Report(string value) => report(value);
         }
     }
 }
