@@ -154,7 +154,7 @@ namespace Talritix.Common.Basic.ID3 {
 
 		public string Dump() {
 			// Data.Length is printed twice, once as hex and once as decimal.
-			return string.Format(string.Format("{0:x8} {1,4} {2,2:x2} {3,2:x2} {4:x6} {5,5}", Offset, Id, Flag1, Flag2, Data.Length, Data.Length));
+			return string.Format("{0:x8} {1,4} {2,2:x2} {3,2:x2} {4:x6} {5,5}", Offset, Id, Flag1, Flag2, Data.Length, Data.Length);
 		}
 
 

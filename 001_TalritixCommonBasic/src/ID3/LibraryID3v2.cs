@@ -25,15 +25,6 @@ public enum FrameType : int
     public string[] Ids;
 }
 
- /// <summary>
- /// Pairs a value with the tokens split from it.
- /// </summary>
- internal sealed class w<T1, T2>
-{
-    public w(T1 value, T2 tokens) { this.tokens = tokens; }
-    public readonly T2 tokens;
-}
-
 
 public enum ID3UpdateTags : int
 {
