@@ -52,18 +52,18 @@ namespace Talritix.Common.Basic
       {  if (tabJoinedLines == null) { yield return "Tablize - NULL"; yield break; }
          if (!tabJoinedLines.Any()) { yield return "Tablize - EMPTY"; yield break; }
 
-         Func<int,int> eq = l => Math.Min(l, maxColLen ?? Int32.MaxValue);
+         Func<int,int> cap = l => Math.Min(l, maxColLen ?? Int32.MaxValue);
          // The column count comes from the first line; a later line with more fields indexes past
          // lens and throws.
          int nLenCols = tabJoinedLines.First().Split('\t').Length;
          int[] lens = new int[nLenCols];
          foreach (var ss in tabJoinedLines)
-            foreach (var re in ss.Split('\t').Select((t,i) => new { t, i }))
-               if (re.t.Length > lens[re.i]) lens[re.i] = re.t.Length;
+            foreach (var cell in ss.Split('\t').Select((t,i) => new { t, i }))
+               if (cell.t.Length > lens[cell.i]) lens[cell.i] = cell.t.Length;
 
          // Each divider is two wider than its capped column to cover the space on each side of the
          // cell.
-         var divs = lens.Select(eq).Select(l => new string('─', l+2)).ToArray();
+         var divs = lens.Select(cap).Select(l => new string('─', l+2)).ToArray();
          
          string top = "┌"+String.Join("┬", divs)+"┐";
          yield return top;
@@ -73,15 +73,15 @@ namespace Talritix.Common.Basic
          string   Convert(string t, int i) => Trunc(Esc(t).PadRight(lens[i]), maxColLen);
          IEnumerable<string> bottom = new[] { "└"+String.Join("┴", divs)+"┘" };
          // maxRows counts the header too, so maxRows 3 shows the header and two data rows.
-         foreach (var steeR in tabJoinedLines
+         foreach (var entry in tabJoinedLines
                      .Select((row,i) => new { r = row, i })
                      .Take(maxRows??Int32.MaxValue)) 
-         {  string[] others    = steeR.r.Split('\t').Select(Convert).ToArray();
-            string   midLine   = "│ "+String.Join(" │ ", others)+" │";
+         {  string[] cells     = entry.r.Split('\t').Select(Convert).ToArray();
+            string   midLine   = "│ "+String.Join(" │ ", cells)+" │";
          
             yield return midLine;
             // Only the header row is followed by a divider.
-            if (steeR.i == 0)
+            if (entry.i == 0)
             {  string divCross =  String.Join("┼", divs);
                yield return "├"+divCross+"┤";
             }

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 
 namespace Talritix.Common.Basic
-{   /// <summary>Reacts well to disposal.</summary>
+{
    /// <summary>
    /// Relays PropertyChanged from every contained item through ItemPropertyChanged. Items are
    /// unhooked on removal, replacement, clearing and disposal.
@@ -50,13 +50,13 @@ namespace Talritix.Common.Basic
          base.SetItem(index, AddWrap(item, nameof(SetItem)));
       }
 
-      private T AddWrap(T item, string a)
+      private T AddWrap(T item, string caller)
       {  if (_handler == null) _handler = TrapItem_PropertyChanged;
          item.PropertyChanged += _handler;
          return item;
       }
 
-      private T RemoveWrap(T item, string a)
+      private T RemoveWrap(T item, string caller)
       {  item.PropertyChanged -= _handler;
          return item;
       }

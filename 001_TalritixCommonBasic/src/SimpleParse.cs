@@ -40,11 +40,11 @@ namespace Talritix.Common.Basic
 
          // A repeated switch is merged: its values are joined in order and the last parity wins.
          // For example, "/x a /-x b" gives x with parity false and values a and b.
-         t.Switches = (from x in flatted group x by x.Name into xxx
+         t.Switches = (from x in flatted group x by x.Name into same
                        select new Switch
-                       (  (from xx in xxx select xx.Parity).Last()
-                       ,  xxx.Key
-                       ,  (from xx in xxx from v in xx.Values select v).ToArray()
+                       (  (from s in same select s.Parity).Last()
+                       ,  same.Key
+                       ,  (from s in same from v in s.Values select v).ToArray()
                        )).ToArray();
          return t;
       }

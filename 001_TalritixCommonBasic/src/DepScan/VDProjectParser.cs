@@ -16,7 +16,7 @@ namespace Talritix.Common.Basic.DepScan
         public static XElement LoadAsXml(string vdProjectFilename)
         {
             var fi = new FileInfo(vdProjectFilename);
-            using (var browser = new StreamReader(fi.FullName))
+            using (var reader = new StreamReader(fi.FullName))
             {
                 var stk = new Stack<XElement>();
 
@@ -31,7 +31,7 @@ namespace Talritix.Common.Basic.DepScan
 
                 var stackTop = root;
 
-                var line = browser.ReadLine();
+                var line = reader.ReadLine();
                 while (line != null)
                 {
                     if (Regex.IsMatch(line, @"^\s*}"))
@@ -70,10 +70,10 @@ namespace Talritix.Common.Basic.DepScan
 
                         // Assumes an opening brace line always follows a name line; whatever that
                         // line holds is discarded unread.
-                        line = browser.ReadLine(); // skip { line
+                        line = reader.ReadLine(); // skip { line
                     }
 
-                    line = browser.ReadLine();
+                    line = reader.ReadLine();
                 }
 
                 return root;
