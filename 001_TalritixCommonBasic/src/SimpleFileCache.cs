@@ -53,8 +53,7 @@ namespace Talritix.Common.Basic
             var xs = new XmlSerializer(typeof(T));
             using (var reader = new FileStream(f, FileMode.Open, FileAccess.Read))
             {
-                var value = (T)xs.Deserialize(reader);
-                return value;
+                return (T)xs.Deserialize(reader);
             }
         }
     }

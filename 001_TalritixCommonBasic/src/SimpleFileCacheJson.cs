@@ -60,8 +60,7 @@ namespace Talritix.Common.Basic
          using (var stream = new FileStream(f, FileMode.Open, FileAccess.Read))
          {
             // Returns null if the file holds the JSON literal null.
-            var value = JsonSerializer.Deserialize<T>(stream, options);
-            return value;
+            return JsonSerializer.Deserialize<T>(stream, options);
          }
       }
    }

@@ -59,16 +59,14 @@ namespace Talritix.Common.Basic.DepScan
 
                 if (string.Compare(f.Extension, ".sln", true) == 0)
                 {
-                    var data = SolutionFileToData(f);
-                    solset.Add(data);
+                    solset.Add(SolutionFileToData(f));
                     return;
                 }
 
                 if (string.Compare(f.Extension, ".csproj", true) == 0)
                 {
                     progress?.Report(f.FullName);
-                    var data = CsprojFileToData(f);
-                    projset.Add(data);
+                    projset.Add(CsprojFileToData(f));
                 }
             });
 
@@ -79,12 +77,11 @@ namespace Talritix.Common.Basic.DepScan
             swatch.Stop();
             // Results are sorted case-insensitively by path, and references by name then version,
             // because the bags hold items in no fixed order.
-            var result = new ScanResult(
+            return new ScanResult(
                 solset.OrderBy(s => s.File.FullName.ToUpperInvariant()).ToArray(),
                 projset.OrderBy(p => p.File.FullName.ToUpperInvariant()).ToArray(),
                 refMap.Select(x => x.Value).OrderBy(r => r.PackageName.ToUpperInvariant()).ThenBy(r => r.Version).ToArray(),
                 swatch.Elapsed);
-            return result;
         }
 
         static SolutionData SolutionFileToData(FileInfo file)
@@ -168,7 +165,7 @@ namespace Talritix.Common.Basic.DepScan
             var copyright = Prop("Copyright");
             var packrelnotes = Prop("PackageReleaseNotes");
             // A missing or unparsable SignAssembly counts as false.
-            var signass = bool.TryParse(Prop("SignAssembly"), out var __val) ? __val : false;
+            var signass = bool.TryParse(Prop("SignAssembly"), out var sign) ? sign : false;
             var keyfile = Prop("AssemblyOriginatorKeyFile");
 
             byte[] modulus = null;
@@ -315,8 +312,7 @@ namespace Talritix.Common.Basic.DepScan
             value = matches.Cast<Match>().First().Groups[1].Value.Trim('.');
 
             var asints = value.Split('.').Select(p => int.Parse(p)).ToArray();
-            var vers = new Version(asints.ElementAtOrDefault(0), asints.ElementAtOrDefault(1), asints.ElementAtOrDefault(2), asints.ElementAtOrDefault(3));
-            return vers;
+            return new Version(asints.ElementAtOrDefault(0), asints.ElementAtOrDefault(1), asints.ElementAtOrDefault(2), asints.ElementAtOrDefault(3));
         }
     }
 
