@@ -52,8 +52,8 @@ namespace Talritix.NSettings
 
       if (version == null)
       {
-        var attr = asm.GetName();
-        version = string.Format(CultureInfo.CurrentCulture, "{0}.{1}", attr.Version.Major, attr.Version.Minor);
+        var name = asm.GetName();
+        version = string.Format(CultureInfo.CurrentCulture, "{0}.{1}", name.Version.Major, name.Version.Minor);
       }
       // Accepts only "major.minor", such as "1.2" or "10.0"; "1.2.3" or "v1.2" throw here, before
       // any key is created.
@@ -115,23 +115,20 @@ namespace Talritix.NSettings
           folder.SetValue(key, s2, RegistryValueKind.String);
           return;
         }
-        if (value is int)
+        if (value is int intValue)
         {
-          var o = (int) value;
-          folder.SetValue(key, o, RegistryValueKind.DWord);
+          folder.SetValue(key, intValue, RegistryValueKind.DWord);
           return;
         }
-        if (value is long)
+        if (value is long longValue)
         {
-          var o = (long) value;
-          folder.SetValue(key, o, RegistryValueKind.QWord);
+          folder.SetValue(key, longValue, RegistryValueKind.QWord);
           return;
         }
-        if (value is bool)
+        if (value is bool boolValue)
         {
-          var o = (bool) value;
           // Bools are kept as DWORDs, so readers must decode them through the same int mapping.
-          folder.SetValue(key, EncodeBoolToInt(o), RegistryValueKind.DWord);
+          folder.SetValue(key, EncodeBoolToInt(boolValue), RegistryValueKind.DWord);
           return;
         }
         byte[] bytes;
@@ -140,31 +137,27 @@ namespace Talritix.NSettings
           folder.SetValue(key, bytes, RegistryValueKind.Binary);
           return;
         }
-        if (value is DateTime)
+        if (value is DateTime dateValue)
         {
-          var o = (DateTime) value;
           // The round-trip "o" format keeps ticks and kind; the reader parses it with exactly this
           // format.
-          folder.SetValue(key, o.ToString("o", DateTimeFormatInfo.InvariantInfo), RegistryValueKind.String);
+          folder.SetValue(key, dateValue.ToString("o", DateTimeFormatInfo.InvariantInfo), RegistryValueKind.String);
           return;
         }
-        if (value is double)
+        if (value is double doubleValue)
         {
-          var o = (double) value;
           // "R" writes enough digits for the double or float to parse back to the same value.
-          folder.SetValue(key, o.ToString("R", NumberFormatInfo.InvariantInfo), RegistryValueKind.String);
+          folder.SetValue(key, doubleValue.ToString("R", NumberFormatInfo.InvariantInfo), RegistryValueKind.String);
           return;
         }
-        if (value is float)
+        if (value is float floatValue)
         {
-          var o = (float) value;
-          folder.SetValue(key, o.ToString("R", NumberFormatInfo.InvariantInfo), RegistryValueKind.String);
+          folder.SetValue(key, floatValue.ToString("R", NumberFormatInfo.InvariantInfo), RegistryValueKind.String);
           return;
         }
-        if (value is decimal)
+        if (value is decimal decimalValue)
         {
-          var o = (decimal) value;
-          folder.SetValue(key, o.ToString(NumberFormatInfo.InvariantInfo), RegistryValueKind.String);
+          folder.SetValue(key, decimalValue.ToString(NumberFormatInfo.InvariantInfo), RegistryValueKind.String);
           return;
         }
         if (value.GetType().IsArray)
@@ -470,10 +463,9 @@ namespace Talritix.NSettings
         yield return
           new XElement(ExportElementGroupName,
                        new XAttribute(ExportAttrName, "__null__"),
-                       registry.GetValueNames()
-                               .Select(vname => new { vname, kind = registry.GetValueKind(vname) })
-                               .Select(b => new { b, val = registry.GetValue(b.vname) })
-                               .Select(b => MakeExport(b.b.vname, b.b.kind, b.val)));
+                       from vname in registry.GetValueNames()
+                       let kind = registry.GetValueKind(vname)
+                       select MakeExport(vname, kind, registry.GetValue(vname)));
 
         foreach (var gname in registry.GetSubKeyNames())
         {
@@ -482,10 +474,9 @@ namespace Talritix.NSettings
             yield return
               new XElement(ExportElementGroupName,
                            new XAttribute(ExportAttrName, gname),
-                           subkey.GetValueNames()
-                                 .Select(vname => new { vname, kind = subkey.GetValueKind(vname) })
-                                 .Select(b => new { b, val = subkey.GetValue(b.vname) })
-                                 .Select(b => MakeExport(b.b.vname, b.b.kind, b.val)));
+                           from vname in subkey.GetValueNames()
+                           let kind = subkey.GetValueKind(vname)
+                           select MakeExport(vname, kind, subkey.GetValue(vname)));
           }
         }
       }
@@ -495,7 +486,7 @@ namespace Talritix.NSettings
     const string ExportElementGroupName = "group";
     const string ExportAttrName = "name";
 
-    static XElement MakeExport(string key, RegistryValueKind b, object value)
+    static XElement MakeExport(string key, RegistryValueKind kind, object value)
     {
       // Multi-string values export each item as a child element, with a count and per-item length;
       // a length of -1 marks a null item.
