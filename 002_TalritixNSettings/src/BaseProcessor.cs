@@ -738,7 +738,7 @@ namespace Talritix.NSettings
 			// The processor block records where and when the export was made: the concrete type
 			// name, its assembly version, machine, user, OS and the current UTC time. As a result,
 			// two exports of the same settings never compare equal.
-			var document = new XElement("export",
+			return new XElement("export",
 											new XElement("processor",
 														 new XElement("name", this.GetType().Name),
 														 new XElement("version", assembly.GetName().Version),
@@ -748,8 +748,6 @@ namespace Talritix.NSettings
 														 new XElement("utc", DateTime.UtcNow)),
 											arguments == null ? null : new XElement("arguments", arguments),
 										   settings == null ? null : new XElement("settings", settings));
-
-			return document;
 		}
 
 		#endregion
@@ -772,9 +770,7 @@ namespace Talritix.NSettings
 			// BitConverter gives upper-case hex pairs split by dashes, so stripping the dashes
 			// leaves two characters per byte: {0x0A, 0xFF} becomes "0AFF", and an empty buffer
 			// becomes an empty string.
-			var value = BitConverter.ToString(buffer).Replace("-", "");
-
-			return value;
+			return BitConverter.ToString(buffer).Replace("-", "");
 		}
 
 		/// <summary>
@@ -796,9 +792,7 @@ namespace Talritix.NSettings
 			var pairs = Enumerable.Range(0, value.Length / 2).Select(i => value.Substring(i * 2, 2));
 			// Each pair is parsed as base 16, so lower- and upper-case digits both decode. A pair
 			// that is not hex makes Convert.ToByte throw FormatException.
-			var buffer = pairs.Select(s => Convert.ToByte(s, 16)).ToArray();
-
-			return buffer;
+			return pairs.Select(s => Convert.ToByte(s, 16)).ToArray();
 		}
 
 		/// <summary>

@@ -26,7 +26,7 @@ namespace Talritix.NSettings
         const string EnvElementName = "environment";
         const string EnvCountElementName = "saveCount";
         const string EnvUtcElementName = "saveUtc";
-        const string EnvMacElementName = "machine";
+        const string EnvMachineElementName = "machine";
         const string EnvAsmElementName = "assembly";
 
         /// <summary>
@@ -156,21 +156,21 @@ namespace Talritix.NSettings
         {
             var plain = GetCoreString(group, key, null);
             if(plain == null) return fallback;
-            var desc = TypeDescriptor.GetConverter(typeof(T));
+            var conv = TypeDescriptor.GetConverter(typeof(T));
             // Values are parsed with the invariant culture to match MakeSetting, which writes them
             // with ConvertToInvariantString; text that does not parse makes the converter throw.
-            return (T)desc.ConvertFromInvariantString(plain);
+            return (T)conv.ConvertFromInvariantString(plain);
         }
 
         protected override string[] ListGroupsCore()
         {
             // The stored "__null__" name is turned back into null, and sorting is case-insensitive
             // with the null group ordered first.
-            return groups.Elements().Select(e => new {
-                e, encodedName = (string)e.Attribute(NameAttrName)
-            }).Select(b => new {
-                b, name = b.encodedName == DefaultGroupName ? null : b.encodedName
-            }).OrderBy(b => b.name == null ? null : b.name.ToUpperInvariant()).Select(b => b.name).ToArray();
+            return (from e in groups.Elements()
+                    let encodedName = (string)e.Attribute(NameAttrName)
+                    let name = encodedName == DefaultGroupName ? null : encodedName
+                    orderby name == null ? null : name.ToUpperInvariant()
+                    select name).ToArray();
         }
 
         protected override string[] ListKeysCore(string group)
@@ -233,9 +233,10 @@ namespace Talritix.NSettings
         {
             // Export emits the group elements themselves, sorted case-insensitively by their
             // stored name, and "__null__" is sorted as written.
-            return groups.Elements().Select(g => new {
-                g, name = (string)g.Attribute(NameAttrName)
-            }).OrderBy(b => b.name == null ? null : b.name.ToUpperInvariant()).Select(b => b.g);
+            return from g in groups.Elements()
+                   let name = (string)g.Attribute(NameAttrName)
+                   orderby name == null ? null : name.ToUpperInvariant()
+                   select g;
         }
 
         protected override string CanonicalGroupCore(object plainGroup)
@@ -268,8 +269,8 @@ namespace Talritix.NSettings
             // Only byte[], string[], int[] and long[] arrays are stored; any other array type is
             // refused here instead of being written as one converted string.
             if(value.GetType().IsArray) throw new NotSupportedException("Put arrays of objects other than byte or string");
-            var desc = TypeDescriptor.GetConverter(value);
-            return new XElement(SettingElementName, new XAttribute(NameAttrName, name), desc.ConvertToInvariantString(value));
+            var conv = TypeDescriptor.GetConverter(value);
+            return new XElement(SettingElementName, new XAttribute(NameAttrName, name), conv.ConvertToInvariantString(value));
         }
 
         XElement FindGroup(string group)
@@ -339,7 +340,7 @@ namespace Talritix.NSettings
             var newEnv = new XElement(EnvElementName,
                 new XElement(EnvCountElementName, ((count == null) ? 0 : count.Value) + 1),
                 new XElement(EnvUtcElementName, DateTime.UtcNow),
-                new XElement(EnvMacElementName, Environment.MachineName),
+                new XElement(EnvMachineElementName, Environment.MachineName),
                 new XElement(EnvAsmElementName, GetType().Assembly.FullName)
             );
             // The environment block is replaced rather than appended, so the document always holds
