@@ -97,8 +97,7 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 				Assembly asm = me.Assembly;
 				AssemblyName asmnam = asm.GetName();
 				var desc = asm.GetCustomAttribute<AssemblyDescriptionAttribute>().Description;
-				string descr = $"{me.Name} {asmnam.Version} - {desc}";
-				return descr;
+				return $"{me.Name} {asmnam.Version} - {desc}";
 			}
 		}
 
@@ -274,14 +273,12 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 				job.UserIds = userlist.Where(u => u.JobIds.Contains(job.Id)).Select(u => u.Id).ToArray();
 			}
 
-			NavData odata = new()
+			return new NavData
 			{
 				Customers = custlist.OrderBy(c => c.Name.ToUpperInvariant()).ToArray(),
 				Jobs = joblist.OrderBy(c => c.Name.ToUpperInvariant()).ToArray(),
 				Users = userlist.OrderBy(c => c.Name.ToUpperInvariant()).ToArray()
 			};
-
-			return odata;
 		}
 
 		#endregion Navigation Data
@@ -397,10 +394,9 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 			cust.Sunset = customer.Sunset;
 			cust.DataLocation = (LicenseKey.DataLocationType?)customer.DataLocation ?? cust.DataLocation;
 
-			LicenseKey.UpsertResult<LicenseKey.Customer> response = await Client.UpsertCustomer(cust);
+			await Client.UpsertCustomer(cust);
 
-			Customer ncust = FromLicCustomer(cust);
-			return ncust;
+			return FromLicCustomer(cust);
 		}
 
 		public Task<string[]> ValidateCustomer(string customerId) => throw new NotImplementedException("No implemented: ValidateCustomer");
@@ -579,48 +575,47 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 
 		public async Task<User> UpdateUser(User user)
 		{
-			LicenseKey.User user1;
+			LicenseKey.User licuser;
 			if (user.Id == null)
 			{
-				user1 = new LicenseKey.User();
+				licuser = new LicenseKey.User();
 				var rand = new Random();
-				user1.Id = rand.Next(10000000, 20000000).ToString();
+				licuser.Id = rand.Next(10000000, 20000000).ToString();
 			}
 			else
 			{
-				user1 = await Client.GetUser(user.Id);
+				licuser = await Client.GetUser(user.Id);
 			}
 
-			user1.Name = user.Name;
-			user1.Email = user.Email;
-			user1.Comment = user.Comment;
+			licuser.Name = user.Name;
+			licuser.Email = user.Email;
+			licuser.Comment = user.Comment;
 
-			user1.CloudCustomerNames = user.CloudCustomerNames;
-			user1.JobNames = user.JobNames;
-			user1.VartreeNames = user.VartreeNames;
-			user1.DashboardNames = user.DashboardNames;
+			licuser.CloudCustomerNames = user.CloudCustomerNames;
+			licuser.JobNames = user.JobNames;
+			licuser.VartreeNames = user.VartreeNames;
+			licuser.DashboardNames = user.DashboardNames;
 
-			user1.DataLocation = (LicenseKey.DataLocationType?)user.DataLocation ?? user1.DataLocation;
-			user1.Filter = user.Filter;
-			user1.IsDisabled = user.IsDisabled;
-			user1.LastLogin = user.LastLogin;
-			user1.LoginCount = user.LoginCount;
-			user1.LoginMacs = user.LoginMacs;
-			user1.LoginMax = user.LoginMax;
-			user1.MaxJobs = user.MaxJobs;
-			user1.MinVersion = user.MinVersion;
-			user1.Psw = user.Psw;
-			user1.ProviderId = user.ProviderId;
-			user1.Roles = user.Roles == null ? null : string.Join(",", user.Roles);
-			user1.Sequence = user.Sequence;
+			licuser.DataLocation = (LicenseKey.DataLocationType?)user.DataLocation ?? licuser.DataLocation;
+			licuser.Filter = user.Filter;
+			licuser.IsDisabled = user.IsDisabled;
+			licuser.LastLogin = user.LastLogin;
+			licuser.LoginCount = user.LoginCount;
+			licuser.LoginMacs = user.LoginMacs;
+			licuser.LoginMax = user.LoginMax;
+			licuser.MaxJobs = user.MaxJobs;
+			licuser.MinVersion = user.MinVersion;
+			licuser.Psw = user.Psw;
+			licuser.ProviderId = user.ProviderId;
+			licuser.Roles = user.Roles == null ? null : string.Join(",", user.Roles);
+			licuser.Sequence = user.Sequence;
 
-			user1.Sunset = user.Sunset;
-			user1.Version = user.Version;
+			licuser.Sunset = user.Sunset;
+			licuser.Version = user.Version;
 
-			LicenseKey.UpsertResult<LicenseKey.User> response = await Client.UpsertUser(user1);
+			await Client.UpsertUser(licuser);
 
-			User nuser = FromLicUser(user1);
-			return nuser;
+			return FromLicUser(licuser);
 		}
 
 		public async Task<int> DeleteUser(string id)
@@ -966,14 +961,14 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 				}
 				catch (Exception e)
 				{
-					var fl = e.Message.Split("\r\n".ToCharArray()).First();
-					elemcust.Add(new XElement("Error", new XAttribute("Type", e.GetType().Name), fl));
+					var firstLine = e.Message.Split("\r\n".ToCharArray()).First();
+					elemcust.Add(new XElement("Error", new XAttribute("Type", e.GetType().Name), firstLine));
 					continue;
 				}
 
 				// Containers where they are in customer
 				var contups = containers.Where(c => jobs.Any(j => j.CustomerId == cust.Id && j.Name == c.Name))
-					.Select(c => new { Con = c, Modified = jobs.FirstOrDefault(j => j.Name == c.Name)?.Id }).ToArray();
+					.Select(c => new { Con = c, JobId = jobs.FirstOrDefault(j => j.Name == c.Name)?.Id }).ToArray();
 				// Upload containers where they are not in customer
 				var conextra = containers.Where(c => !jobs.Any(j => j.CustomerId == cust.Id && j.Name == c.Name)).ToArray();
 				// Jobs where they are not in upload containers
@@ -1057,8 +1052,7 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 				Assembly me = this.GetType().Assembly;
 				AssemblyName mn = me.GetName();
 				var prodAttr = me.GetCustomAttribute<AssemblyProductAttribute>();
-				string userAgent = $"{prodAttr.Product}/{mn.Version.Major}.{mn.Version.Minor}";
-				return userAgent;
+				return $"{prodAttr.Product}/{mn.Version.Major}.{mn.Version.Minor}";
 			}
 		}
 
@@ -1230,7 +1224,7 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 
 		private static Customer FromLicCustomer(LicenseKey.Customer liccust)
 		{
-			Customer cust = new Customer
+			return new Customer
 			{
 				Id = liccust.Id,
 				Name = liccust.Name,
@@ -1255,13 +1249,11 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 				Jobs = Array.Empty<Job>(),
 				Users = Array.Empty<User>(),
 			};
-
-			return cust;
 		}
 
 		private static Job FromLicJob(LicenseKey.Job job)
 		{
-			Job ujob = new Job
+			return new Job
 			{
 				Id = job.Id,
 				Name = job.Name,
@@ -1283,13 +1275,11 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 
 				Users = Array.Empty<User>()
 			};
-
-			return ujob;
 		}
 
 		private static User FromLicUser(LicenseKey.User user)
 		{
-			User nuser = new()
+			return new User
 			{
 				Id = user.Id,
 				Name = user.Name,
@@ -1322,8 +1312,6 @@ namespace RALRIRO.Carbon.Licensing.CalsaTro
 				Customers = Array.Empty<Customer>(),
 				Jobs = Array.Empty<Job>()
 			};
-
-			return nuser;
 		}
 
 		private static LicenceFull AuthRespToLicence(LicenseKey.AuthenticateResponse authresp)
