@@ -126,14 +126,15 @@ namespace RALRIRO.Carbon.Shared
         {
             if (source == null) return null;
 
-            var ss = source.GetType();
+            var type = source.GetType();
             // With a null attribute every public instance property is written; otherwise the
             // attribute type must match exactly, so subclasses of the attribute are not counted.
-            var props = ss.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => attribute == null || p.GetCustomAttributes().Any(a => a.GetType() == attribute)).ToArray();
-            var items = props.Select(p => new { p, rawval = p.GetValue(source, null) })
-                             .Select(a => new { a, conv = TypeDescriptor.GetConverter(a.p.PropertyType) })
-                             .Select(a => new { a, Textval = a.conv.ConvertToInvariantString(a.a.rawval) })
-                             .Select(a => a.a.a.p.Name + "=" + a.Textval);
+            var props = type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => attribute == null || p.GetCustomAttributes().Any(a => a.GetType() == attribute)).ToArray();
+            var items = from p in props
+                        let rawval = p.GetValue(source, null)
+                        let conv = TypeDescriptor.GetConverter(p.PropertyType)
+                        let textval = conv.ConvertToInvariantString(rawval)
+                        select p.Name + "=" + textval;
             // Values are not escaped, so a value that contains the joiner splits into extra lines
             // and the round trip breaks.
             return string.Join(joiner, items);

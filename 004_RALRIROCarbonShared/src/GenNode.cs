@@ -95,7 +95,7 @@ namespace RALRIRO.Carbon.Shared
         public GenNode DeepClone()
         {
             // Level is not copied and stays zero in the clone.
-            var cs = new GenNode
+            return new GenNode
             {
                 Id = Id,
                 ParentId = ParentId,
@@ -107,7 +107,6 @@ namespace RALRIRO.Carbon.Shared
                 Meta = Meta?.Select(m => new MetaData(m.Key, m.Value)).ToList(),
                 Children = Children?.Select(c => c.DeepClone()).ToList(),
             };
-            return cs;
         }
 
         public override string ToString()

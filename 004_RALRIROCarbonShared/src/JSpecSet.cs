@@ -62,10 +62,10 @@ namespace RALRIRO.Carbon.Shared
         {
             // String comparison is ordinal and case-sensitive.
             if (CaseFilter != ss.CaseFilter) return false;
-            if (!(InitAsMissing == ss.InitAsMissing)) return false;
-            if (!(ExcludeNE == ss.ExcludeNE)) return false;
-            if (!(PadHierarchics == ss.PadHierarchics)) return false;
-            if (!(ArithOverStats == ss.ArithOverStats)) return false;
+            if (InitAsMissing != ss.InitAsMissing) return false;
+            if (ExcludeNE != ss.ExcludeNE) return false;
+            if (PadHierarchics != ss.PadHierarchics) return false;
+            if (ArithOverStats != ss.ArithOverStats) return false;
             return true;
         }
     }

@@ -1154,7 +1154,7 @@ namespace RALRIRO.Carbon.Shared
             if (source == null)
                 return null;
             Type t = source.GetType();
-            System.ComponentModel.TypeConverter converter = System.ComponentModel.TypeDescriptor.GetConverter(t);
+            TypeConverter converter = TypeDescriptor.GetConverter(t);
             bool canto = converter.CanConvertTo(typeof(string));
             bool canfrom = converter.CanConvertFrom(typeof(string));
             // A type must convert both to and from string; otherwise its value could be written
@@ -1180,7 +1180,7 @@ namespace RALRIRO.Carbon.Shared
             // An empty or null source returns the zero value for value types, such as false, 0 or
             // '\0', and null for reference types, without consulting the converter.
             if (source == null || source.Length == 0) { return t.IsValueType ? (T?)Activator.CreateInstance(t) : default; }
-            System.ComponentModel.TypeConverter converter = System.ComponentModel.TypeDescriptor.GetConverter(t);
+            TypeConverter converter = TypeDescriptor.GetConverter(t);
             bool canto = converter.CanConvertTo(typeof(string));
             bool canfrom = converter.CanConvertFrom(typeof(string));
             // Both directions are required even though only FromString is used here. This keeps
@@ -1191,7 +1191,7 @@ namespace RALRIRO.Carbon.Shared
             // ConvertFromInvariantString parses with the invariant culture, so "0.05" means the
             // same on every machine. A converter rejecting the text throws its own exception, not
             // a CarbonException.
-            return (T)(converter.ConvertFromInvariantString(source));
+            return (T)converter.ConvertFromInvariantString(source);
 
         }
 

@@ -474,12 +474,12 @@ namespace RALRIRO.Carbon.Shared
         }
         public string WriteFlags()
         {
-            string task = "";
-            if (InitAsMissing)  task += "M";
-            if (ExcludeNE)      task += "E";
-            if (PadHierarchics) task += "P";
-            if (ArithOverStats) task += "A";
-            return task;
+            string flags = "";
+            if (InitAsMissing)  flags += "M";
+            if (ExcludeNE)      flags += "E";
+            if (PadHierarchics) flags += "P";
+            if (ArithOverStats) flags += "A";
+            return flags;
         }
     }
 }
