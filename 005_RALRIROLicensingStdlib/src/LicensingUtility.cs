@@ -8,7 +8,7 @@ namespace RALRIRO.Licensing.Stdlib
 	public static class LicensingUtility
 	{
 
-		private static readonly char[] BadSimpleBlobChars = Path.GetInvalidFileNameChars().ToArray();
+		private static readonly char[] BadSimpleBlobChars = Path.GetInvalidFileNameChars();
 
 		/// <summary>
 		/// Slash is kept legal here so a full name can carry folder segments.
