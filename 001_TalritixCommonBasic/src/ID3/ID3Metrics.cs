@@ -39,8 +39,8 @@ namespace Talritix.Common.Basic.ID3 {
 			EncBE = new UnicodeEncoding(true, true, true);
 			BomLE = EncLE.GetPreamble();
 			BomBE = EncBE.GetPreamble();
-			Lookups = Typelines.Select(t => new { Line = t, Tokens = t.Split(',') })
-				.Select(a => new TypeLookup { Type = (FrameType)Enum.Parse(typeof(FrameType), a.Tokens[0]), Ids = a.Tokens.Skip(1).ToArray() }).ToArray();
+			Lookups = Typelines.Select(t => t.Split(','))
+				.Select(tokens => new TypeLookup { Type = (FrameType)Enum.Parse(typeof(FrameType), tokens[0]), Ids = tokens.Skip(1).ToArray() }).ToArray();
 		}
 
 
